@@ -25,7 +25,7 @@ namespace wft_client
             while (true)
             {
                 Console.Write("[+] WFT ({0}:{1})> ", ip, port);
-                var raw_input = Console.ReadLine().Trim().ToLower();
+                var raw_input = (Console.ReadLine() ?? "exit").Trim();
                 string[] command = raw_input.Split(' ');
                 var WftCommand = factory.GetWftCommand(command);
 

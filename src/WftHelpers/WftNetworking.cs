@@ -20,8 +20,20 @@ namespace wft_helpers
         {
             byte[] length = new byte[4];
             stream.ReadExactly(length, 0, length.Length);
-            byte[] message = new byte[BinaryPrimitives.ReadInt32BigEndian(length)];
+            int size = BinaryPrimitives.ReadInt32BigEndian(length);
+            if (size < 0)
+            {
+                throw new InvalidDataException("negative message length " + size);
+            }
+            // grow the buffer as the bytes arrive, not to the announced length up front
+            byte[] message = new byte[Math.Min(size, 65536)];
             stream.ReadExactly(message, 0, message.Length);
+            while (message.Length < size)
+            {
+                int read = message.Length;
+                Array.Resize(ref message, (int)Math.Min(size, 2L * read));
+                stream.ReadExactly(message, read, message.Length - read);
+            }
             return message;
         }
     }

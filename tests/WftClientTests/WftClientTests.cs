@@ -98,9 +98,12 @@ namespace wft_client_tests
         }
 
         [Fact]
-        public void ExitSaysSoAndEndsWithZero()
+        public void ExitOrEndOfInputSaysSoAndEndsWithZero()
         {
             Assert.Contains("[+] Exiting", Client());
+            var result = Run("127.0.0.1 " + port, "help");
+            Assert.Equal(0, result.ExitCode);
+            Assert.Contains("[+] Exiting", result.Output);
         }
 
         [Fact]
@@ -146,9 +149,9 @@ namespace wft_client_tests
         {
             byte[] data = new byte[3 * 1024 * 1024];
             new Random(7).NextBytes(data);
-            File.WriteAllBytes(Path.Combine(serverDir, "big.bin"), data);
-            Client("download big.bin copy.bin", "download missing.bin none.bin");
-            Assert.Equal(data, File.ReadAllBytes(Path.Combine(clientDir, "copy.bin")));
+            File.WriteAllBytes(Path.Combine(serverDir, "Big.bin"), data);
+            Client("download Big.bin Copy.bin", "download missing.bin none.bin");
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(clientDir, "Copy.bin")));
             Assert.False(File.Exists(Path.Combine(clientDir, "none.bin")));
         }
 
