@@ -27,11 +27,11 @@ namespace wft_client
                 Console.Write("[+] WFT ({0}:{1})> ", ip, port);
                 var raw_input = (Console.ReadLine() ?? "exit").Trim();
                 string[] command = raw_input.Split(' ');
-                var WftCommand = factory.GetWftCommand(command);
+                var wft_command = factory.GetWftCommand(command);
 
-                if(!WftCommand.Execute(networkStream, command))
+                if(!wft_command.Execute(networkStream, command))
                 {
-                    Console.WriteLine(WftCommand.GetUsage());
+                    Console.WriteLine(wft_command.GetUsage());
                 }
             }
         }
